@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using Commom.Helper;
 using CoreHelper;
 using Frame.Utilities.Helper;
 using HttpClient;

@@ -3,7 +3,6 @@ using Singleton;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Commom.Helper;
 using SI.ControllerMode;
 using SI.ControllerMode.Enum;
 using SI.ControllerMode.Equipment;

@@ -7,7 +7,6 @@ using SI.ControllerMode.XxController;
 using SI.ControllerMode.XxController.XCenter;
 using SI.MarsProxy.Mode;
 using Singleton;
-using SI.MarsProxy;
 using Common.Log;
 using System;
 

@@ -367,7 +367,7 @@ namespace SI.ControllerNetworkLayer
         /// <param name="ip"></param>
         /// <param name="op"></param>
         /// <returns></returns>
-        public bool MxPostCabinetStateOp(String ip,int op)
+        public bool MxPostCabinetStateOp(String ip,int op = 1)
         {
             try
             {

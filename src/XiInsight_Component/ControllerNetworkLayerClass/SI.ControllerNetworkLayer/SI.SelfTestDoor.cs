@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using SI.ControllerMode.XxController;
 using Singleton;
-using SI.MarsProxy;
 using Frame.Utilities.Helper;
 
 namespace SI.ControllerNetworkLayer.SelfTestDoor

@@ -5,20 +5,18 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using Common.Log;
-using BRARARIO.ControllerMode;
-using BRARARIO.ControllerMode.Enum;
-using BRARARIO.ControllerMode._5G;
-using BRARARIO.ControllerMode.Equipment;
-using BRARARIO.ControllerMode.Event;
-using BRARARIO.ControllerMode.Module;
-using BRARARIO.ControllerMode.NetWork;
-using BRARARIO.ControllerMode.XxController;
-using BRARARIO.ControllerNetworkLayer.XCenter;
-using BRARARIO.MarsProxy.Mars;
-using BRARARIO.MarsProxy.Mode;
+using SI.ControllerMode;
+using SI.ControllerMode.Enum;
+using SI.ControllerMode.Equipment;
+using SI.ControllerMode.Event;
+using SI.ControllerMode.NetWork;
+using SI.ControllerMode.XxController;
+using SI.ControllerNetworkLayer.XCenter;
+using SI.MarsProxy.Mars;
+using SI.MarsProxy.Mode;
 using Singleton;
 
-namespace BRARARIO.ControllerNetworkLayer
+namespace SI.ControllerNetworkLayer
 {
     public class XxControllerInfoService : AbstractService<XxControllerInfoService>
     {
@@ -70,11 +68,11 @@ namespace BRARARIO.ControllerNetworkLayer
             NormalSingleton<EquipmentManagerService>.Instance.ClearControllerReceiverCard();
             foreach (var controllerInfo in controllerInfoList)
             {
-                if (controllerInfo.ConnectionMode == EquipmentConnectionMode.Ethernet)
+                if (controllerInfo.ConnectionMode == EquipmentConnectionMode.XctrlLocation)
                 {
                     NormalSingleton<EquipmentManagerService>.Instance.AddMxController(controllerInfo);
                 }
-                else if (controllerInfo.ConnectionMode == EquipmentConnectionMode.G5)
+                else if (controllerInfo.ConnectionMode == EquipmentConnectionMode.XctrlMenuAndLocation)
                 {
                     NormalSingleton<EquipmentManagerService>.Instance.AddCxController(controllerInfo);
                 }
@@ -104,11 +102,11 @@ namespace BRARARIO.ControllerNetworkLayer
 
                 NormalSingleton<XxControllerInfoManagerService>.Instance.AddControllerInfo(newControllerInfo);
 
-                if (newControllerInfo.ConnectionMode == EquipmentConnectionMode.Ethernet)
+                if (newControllerInfo.ConnectionMode == EquipmentConnectionMode.XctrlLocation)
                 {
                     NormalSingleton<EquipmentManagerService>.Instance.AddMxController(newControllerInfo);
                 }
-                else if (newControllerInfo.ConnectionMode == EquipmentConnectionMode.G5)
+                else if (newControllerInfo.ConnectionMode == EquipmentConnectionMode.XctrlMenuAndLocation)
                 {
                     NormalSingleton<EquipmentManagerService>.Instance.AddCxController(newControllerInfo);
                 }
@@ -128,7 +126,7 @@ namespace BRARARIO.ControllerNetworkLayer
             foreach (var deviceInfo in deviceInfoList)
             {
                 XxControllerInfo controllerInfo = NormalSingleton<XxControllerInfoManagerService>.Instance.GetControllerInfo(deviceInfo.Ip);
-                if (controllerInfo == null || controllerInfo.ConnectionMode != EquipmentConnectionMode.Ethernet)
+                if (controllerInfo == null || controllerInfo.ConnectionMode != EquipmentConnectionMode.XctrlLocation)
                     continue;
 
                 if (!NormalSingleton<XxControllerCabinetController>.Instance.MxPostCabinetStateOp(deviceInfo.Ip, CabinetState.POWER_ON))         // 侦测到有卡，发送开机再次尝试读取
@@ -304,14 +302,14 @@ namespace BRARARIO.ControllerNetworkLayer
             LCTMarsServerProxy.Instance.IsEquipsForeach = false;
         }
 
-        public void ComplateConnectAllUServerController(List<BRARARIO.ControllerMode.XxController.UServer.ControllerUServer> equipments, string ip)
+        public void ComplateConnectAllUServerController(List<SI.ControllerMode.XxController.UServer.ControllerUServer> equipments, string ip)
         {
             if (equipments == null) return;
             foreach (var equipmentInfo in equipments)
             {
                 if (equipmentInfo.ip.Equals(ip))
                 {//获取卡
-                    BRARARIO.ControllerMode.XxController.XxControllerInfo xxControllerInfo = NormalSingleton<UServerService>.Instance.GetControllerCards(equipmentInfo);
+                    SI.ControllerMode.XxController.XxControllerInfo xxControllerInfo = NormalSingleton<UServerService>.Instance.GetControllerCards(equipmentInfo);
                     NormalSingleton<EquipmentManagerService>.Instance.AddMxController(xxControllerInfo);
                     NormalSingleton<XxControllerInfoManagerService>.Instance.AddControllerInfo(xxControllerInfo);
                 }
@@ -320,7 +318,7 @@ namespace BRARARIO.ControllerNetworkLayer
                 }                
             }
         }
-        public void ComplateConnectAllXCenterController(List<BRARARIO.ControllerMode.XxController.XCenter.ControllerXCenter> equipments, string ip)
+        public void ComplateConnectAllXCenterController(List<SI.ControllerMode.XxController.XCenter.ControllerXCenter> equipments, string ip)
         {
             NormalSingleton<EquipmentManagerService>.Instance.ClearControllerReceiverCard();
             if (equipments == null) return;

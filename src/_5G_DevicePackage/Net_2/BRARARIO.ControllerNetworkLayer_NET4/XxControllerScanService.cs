@@ -4,19 +4,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Singleton;
-using BRARARIO.ControllerMode.XxController;
-using BRARARIO.ControllerMode;
+using SI.ControllerMode.XxController;
+using SI.ControllerMode;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using BRARARIO.ControllerNetworkLayer.Xx01;
 using Frame.Utilities.Helper;
-using BRARARIO.ControllerMode.NetWork;
-using BRARARIO.ControllerMode._5G.Hardware_5G;
+using SI.ControllerMode.NetWork;
 using System.Net.NetworkInformation;
 using Common.Log;
 
-namespace BRARARIO.ControllerNetworkLayer
+namespace SI.ControllerNetworkLayer
 {
     public class XxControllerScanService : AbstractService<XxControllerScanService>
     {

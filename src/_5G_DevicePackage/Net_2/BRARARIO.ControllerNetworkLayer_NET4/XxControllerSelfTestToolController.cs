@@ -1,13 +1,14 @@
 using Nova.SampleFrameWork.Log;
 using Frame.Utilities.Helper;
-using BRARARIO.ControllerMode;
-using BRARARIO.ControllerMode.Equipment;
-using BRARARIO.ControllerMode.NetWork;
-using BRARARIO.ControllerMode.XxController;
-using BRARARIO.ControllerNetworkLayer.XCenter;
+using HttpClient;
+using SI.ControllerMode;
+using SI.ControllerMode.Equipment;
+using SI.ControllerMode.NetWork;
+using SI.ControllerMode.XxController;
+using SI.ControllerNetworkLayer.XCenter;
 using Singleton;
 
-namespace BRARARIO.ControllerNetworkLayer
+namespace SI.ControllerNetworkLayer
 {
 
     /// <summary>
@@ -61,7 +62,7 @@ namespace BRARARIO.ControllerNetworkLayer
                         }
                     }
                 }
-                if (controllerInfo.ConnectionMode== EquipmentConnectionMode.G5)
+                if (controllerInfo.ConnectionMode== EquipmentConnectionMode.XctrlMenuAndLocation)
                 {
                     uint accesstoken = uint.Parse(System.Convert.ToString(2147483648, 10));
                     requestV1.Address += accesstoken;
@@ -184,7 +185,7 @@ namespace BRARARIO.ControllerNetworkLayer
                         }
                     }
                 }
-                if (controllerInfo.ConnectionMode == EquipmentConnectionMode.G5)
+                if (controllerInfo.ConnectionMode == EquipmentConnectionMode.XctrlMenuAndLocation)
                 {
                     uint accesstoken = uint.Parse(System.Convert.ToString(2147483648, 10));
                     requestV1.Address += accesstoken;

@@ -16,9 +16,7 @@ using Nova.SampleFrameWork.Log;
 using Frame.Utilities.Helper;
 using HttpClient;
 using CoreHelper;
-using SI.MarsProxy;
 using Common.Log;
-using Common.Helper;
 using static SI.ControllerMode.NetWork.NetWorkOperUtils;
 using SI.ControllerMode.NetWork;
 
