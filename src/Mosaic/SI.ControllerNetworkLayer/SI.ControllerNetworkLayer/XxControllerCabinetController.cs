@@ -247,7 +247,7 @@ namespace SI.ControllerNetworkLayer
       
                 var client = new RestClient(baseUrl);
                 client.Timeout = 600000;
-                var request = new RestRequest($"/api/v1/device/cabinet/rvupdate?id={{id}}&moduleID={{moduleID}}&token={{token}}", Method.PUT);
+                var request = new RestRequest(Method.PUT) { Resource = $"/api/v1/device/cabinet/rvupdate?id={{id}}&moduleID={{moduleID}}&token={{token}}" };
                 //增加需要上传的可变参数（如id）
         
                 string idString = string.Join(",", idList);
@@ -329,7 +329,7 @@ namespace SI.ControllerNetworkLayer
           
                 string baseUrl = CoreHelper.RestHelper.GetBaseUrl(deviceInfo.Ip, deviceInfo.ApiPort, deviceInfo.Https);
                 var client = new RestClient(baseUrl);
-                var request = new RestRequest($"/api/v1/device/cabinet/state?op={{op}}", Method.POST);
+                var request = new RestRequest(Method.POST) { Resource = $"/api/v1/device/cabinet/state?op={{op}}" };
                 request.AddUrlSegment("op", op);
                 IRestResponse response = client.Execute(request);
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)

@@ -204,7 +204,7 @@ namespace SI.ControllerNetworkLayer.XCenter
                 string url = RestHelper.GetXCenterBaseUrl("");
 
                 var client = new RestClient(url);
-                var requestPost = new RestRequest("/api/v1/device/cabinet/state?op={op}", Method.POST);
+                var requestPost = new RestRequest(Method.POST) { Resource = "/api/v1/device/cabinet/state?op={op}" };
                 SetHeader(info, requestPost);
                 requestPost.AddUrlSegment("op", op);
                 var responsePost = client.Execute(requestPost);
@@ -907,7 +907,7 @@ namespace SI.ControllerNetworkLayer.XCenter
 
                 RestClient client = new RestClient(url);
                 client.Timeout = 600000;
-                var requestPost = new RestRequest("/api/v1/device/cabinet/rvupdate?id={id}&moduleID={moduleID}&token={token}", Method.PUT);
+                var requestPost = new RestRequest(Method.PUT) { Resource = "/api/v1/device/cabinet/rvupdate?id={id}&moduleID={moduleID}&token={token}" };
                 var idStrng = String.Join(",", idList);
                 requestPost.AddUrlSegment("id", idStrng); //箱体ID
                 requestPost.AddUrlSegment("moduleID", moduleID); //文件类型
