@@ -42,7 +42,6 @@ namespace SI.ControllerNetworkLayer.Tests
                     if (e.Data == "ready") ready.Set();
                     if (e.Data == "ws open") _socketsOpened++;
                     if (e.Data == "ws closed") _socketsClosed++;
-                    Monitor.PulseAll(Lines);
                 }
             };
             _process.BeginOutputReadLine();
@@ -56,13 +55,26 @@ namespace SI.ControllerNetworkLayer.Tests
             _process.WaitForExit();
         }
 
-        /// <summary>The state of the stand-in's controller at ip:port.</summary>
-        public static JObject State(string ip, int port = 8001)
+        /// <summary>The state of the stand-in's controller at ip:port, or of the one X-Center names by deviceKey.</summary>
+        public static JObject State(string ip, int port = 8001, string deviceKey = null)
         {
             using (var client = new WebClient())
             {
+                if (deviceKey != null) client.Headers["device-key"] = deviceKey;
                 return (JObject)JObject.Parse(client.DownloadString($"http://{ip}:{port}/standin/state"))["data"];
             }
+        }
+
+        /// <summary>WebSocket clients that X-Center has seen come and go.</summary>
+        public static int SocketsOpened { get { lock (Lines) return _socketsOpened; } }
+
+        public static int SocketsClosed { get { lock (Lines) return _socketsClosed; } }
+
+        /// <summary>Writes a line to the stand-in's input: X-Center sends it to its WebSocket clients.</summary>
+        public static void Send(string line)
+        {
+            _process.StandardInput.WriteLine(line);
+            _process.StandardInput.Flush();
         }
 
         /// <summary>Waits until a condition holds, up to a time limit.</summary>
