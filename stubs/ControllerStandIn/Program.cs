@@ -335,10 +335,10 @@ class UController
                 return ForCabinets(new JsonArray(Encoding.UTF8.GetString(form["cabinetIds"]).Split(',').Select(id => (JsonNode)id).ToArray()),
                     id => _state["firmware"][id + "/" + moduleId] = Convert.ToBase64String(form["fileData"]));
             case "/unico/v1/cabinet/states-progress":
-                // each upgraded cabinet goes 1 -> 2 -> 3 (done), one step a poll
+                // each upgraded cabinet goes 2 -> 3 (done), one step a poll
                 _progressPolls++;
                 return Ok(new JsonArray(_state["firmware"].AsObject().Select(f => (JsonNode)new JsonObject
-                    { ["cabinetID"] = f.Key.Split('/')[0], ["status"] = Math.Min(3, _progressPolls) }).ToArray()));
+                    { ["cabinetID"] = f.Key.Split('/')[0], ["status"] = Math.Min(3, _progressPolls + 1) }).ToArray()));
             case "/unico/v1/cabinet/read-data-transfer": return Ok(new JsonObject { ["data"] = _memory.Read("rvcard", Json(body)) });
             case "/unico/v1/cabinet/write-data-transfer": _memory.Write("rvcard", Json(body)); return Ok(null);
             case "/unico/v1/cabinet/refresh": _state["refresh"] = Json(body)["slotIds"].DeepClone(); return Ok(null);
