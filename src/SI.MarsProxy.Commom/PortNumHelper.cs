@@ -18,7 +18,6 @@ namespace SI.MarsProxy.Commom
         public static readonly Dictionary<int, int> PortNumbers = new Dictionary<int, int>
         {
             { 0x0301, 4 },
-            { 0x0302, 8 },
             { 0x0320, 32 }
         };
 
