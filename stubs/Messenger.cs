@@ -21,14 +21,6 @@ namespace GalaSoft.MvvmLight.Messaging
             }
         }
 
-        public void Unregister(object recipient)
-        {
-            lock (_registrations)
-            {
-                _registrations.RemoveAll(r => r.Item1 == recipient);
-            }
-        }
-
         public void Send<TMessage>(TMessage message, object token)
         {
             List<Tuple<object, object, Type, Delegate>> targets;

@@ -1,6 +1,6 @@
 using System;
-using System.Threading;
 using System.Threading.Tasks;
+using SI.ControllerNetworkLayer;
 
 namespace ChipCommon.Helper
 {
@@ -14,20 +14,7 @@ namespace ChipCommon.Helper
         /// </summary>
         public static Task Run(Action action)
         {
-            var tcs = new TaskCompletionSource<object>();
-            new Thread(() =>
-            {
-                try
-                {
-                    action();
-                    tcs.SetResult(null);
-                }
-                catch (Exception e)
-                {
-                    tcs.SetException(e);
-                }
-            }) { IsBackground = true }.Start();
-            return tcs.Task;
+            return XxControllerCabinetController.Run(action);
         }
     }
 }

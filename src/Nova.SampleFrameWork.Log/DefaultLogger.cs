@@ -11,10 +11,7 @@ namespace Nova.SampleFrameWork.Log
     {
         private readonly object _lock = new object();
 
-        /// <summary>
-        /// 日志文件路径
-        /// </summary>
-        public string LogPath { get; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SI.ControllerNetworkLayer.log");
+        private readonly string _logPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SI.ControllerNetworkLayer.log");
 
         /// <summary>
         /// 记录一条 Info 日志
@@ -33,7 +30,7 @@ namespace Nova.SampleFrameWork.Log
             {
                 lock (_lock)
                 {
-                    File.AppendAllText(LogPath, string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2} {3}{4}", DateTime.Now, level, tag, text, Environment.NewLine));
+                    File.AppendAllText(_logPath, string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2} {3}{4}", DateTime.Now, level, tag, text, Environment.NewLine));
                 }
             }
             catch (Exception)

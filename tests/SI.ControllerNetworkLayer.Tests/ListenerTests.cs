@@ -32,7 +32,6 @@ namespace SI.ControllerNetworkLayer.Tests
         public void Cleanup()
         {
             _listener.ForceDisconnect();
-            Messenger.Default.Unregister(this);
         }
 
         private int LinkMessages { get { lock (_linkMessages) return _linkMessages.Count; } }
