@@ -93,8 +93,6 @@ namespace SI.ControllerMode.XxController
     {
         public int Code { get; set; }
 
-        public string Msg { get; set; }
-
         public T Data { get; set; }
     }
 }

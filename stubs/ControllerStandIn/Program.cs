@@ -140,7 +140,7 @@ class Memory
 {
     private readonly Dictionary<string, byte> _bytes = new();
 
-    public string Read(string area, JsonNode request, uint extra = 0)
+    public string Read(string area, JsonNode request)
     {
         var data = new byte[(int)request["dataLen"]];
         lock (_bytes)
