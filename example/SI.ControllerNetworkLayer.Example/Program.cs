@@ -29,8 +29,9 @@ namespace SI.ControllerNetworkLayer.Example
             foreach (var controller in XxControllerInfoManagerService.Instance.ControllerInfoList.OrderBy(c => c.ControllerInfo.IpAddress))
             {
                 Console.WriteLine("{0} {1} model {2} {3}", controller.ControllerInfo.IpAddress, controller.ControllerInfo.CustomName, controller.ModelId, controller.ConnectionMode);
-                Console.WriteLine("  cabinets shown: {0}, all: {1}", controller.CabinetInfoList?.Count ?? 0,
-                    string.Join(", ", controller.CabinetInfoListAll?.Select(c => c.ID) ?? Enumerable.Empty<ulong>()));
+                Console.WriteLine("  cabinets shown: [{0}] of {1} in all",
+                    string.Join(", ", controller.CabinetInfoList?.Select(c => c.ID) ?? Enumerable.Empty<ulong>()),
+                    controller.CabinetInfoListAll?.Count ?? 0);
             }
             XxControllerScanService.Instance.StopScan();
             return 0;

@@ -9,7 +9,6 @@ namespace Common.Log
     public enum ErrLevel
     {
         Info,
-        Warn,
         Error
     }
 

@@ -42,12 +42,12 @@ namespace SI.ControllerMode.XxController
         public List<JsonCabinetInfo> CabinetInfoListAll { get; set; }
 
         /// <summary>
-        /// 在控制器的全部机柜中查找接收卡
+        /// 在授权范围内显示的机柜中查找接收卡
         /// </summary>
         public bool GetReceiverCardInfo(ulong receiverCardId, out JsonCabinetBasicProp basicProp, out JsonCabinetInfo cabinetInfo)
         {
-            basicProp = CabinetBaseinfoListAll?.Find(prop => prop.Id == receiverCardId);
-            cabinetInfo = CabinetInfoListAll?.Find(info => info.ID == receiverCardId);
+            basicProp = CabinetBaseinfoList?.Find(prop => prop.Id == receiverCardId);
+            cabinetInfo = CabinetInfoList?.Find(info => info.ID == receiverCardId);
             return basicProp != null || cabinetInfo != null;
         }
     }

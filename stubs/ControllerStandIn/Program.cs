@@ -165,12 +165,7 @@ class Memory
 class Controller
 {
     public readonly JsonObject Conf;
-    public readonly JsonObject State = new()
-    {
-        ["bins"] = new JsonObject(), ["firmware"] = new JsonObject(), ["solid"] = new JsonObject(), ["reboot"] = new JsonObject(),
-        ["prestoreMode"] = new JsonObject(), ["prestoreImage"] = new JsonObject(), ["positionReset"] = new JsonObject(),
-        ["stateOp"] = null, ["paths"] = new JsonObject()
-    };
+    public readonly JsonObject State = new() { ["positionReset"] = new JsonObject(), ["stateOp"] = null, ["paths"] = new JsonObject() };
     private readonly Memory _memory = new();
 
     public Controller(JsonObject conf)
@@ -211,25 +206,9 @@ class Controller
             return Fail(4, "locked by " + lockState["ip"]);
         switch (method + " " + path)
         {
-            case "PUT /api/v1/device/cabinet/rvcardbin":
-                return ForCabinets(Json(body)["idList"], id => State["bins"][id] = (string)Json(body)["bin"]);
-            case "PUT /api/v1/device/cabinet/rvupdate":
-                return ForCabinets(new JsonArray(query["id"].Split(',').Select(id => (JsonNode)ulong.Parse(id)).ToArray()),
-                    id => State["firmware"][id + "/" + query["moduleID"]] = Convert.ToBase64String(body));
             case "POST /api/v1/device/cabinet/state":
                 State["stateOp"] = int.Parse(query["op"]);
                 return Ok(null);
-            case "PUT /api/v1/device/cabinet/solid":
-                return ForCabinets(Json(body)["idList"], id => State["solid"][id] = ((int?)State["solid"][id] ?? 0) + 1);
-            case "PUT /api/v1/device/cabinet/reboot":
-                return ForCabinets(Json(body)["idList"], id => State["reboot"][id] = ((int?)State["reboot"][id] ?? 0) + 1);
-            case "PUT /api/v1/device/cabinet/prestoreimage":
-                var mode = Json(body);
-                return ForCabinets(mode["idList"], id => State["prestoreMode"][id] = new JsonObject { ["abnormalMode"] = mode["abnormalMode"].DeepClone(), ["prestoreImageType"] = mode["prestoreImageType"].DeepClone() });
-            case "POST /api/v1/device/cabinet/prestoreimage":
-                var form = Multipart(ctx.Request, body);
-                return ForCabinets(new JsonArray(Encoding.UTF8.GetString(form["id"]).Split(',').Select(id => (JsonNode)ulong.Parse(id)).ToArray()),
-                    id => State["prestoreImage"][id] = new JsonObject { ["zoomType"] = int.Parse(Encoding.UTF8.GetString(form["zoomType"])), ["file"] = Convert.ToBase64String(form["file"]) });
             case "PUT /api/v1/device/tool/read/rvcard/data": return Ok(_memory.Read("rvcard", Json(body)));
             case "PUT /api/v1/device/tool/write/rvcard/data": _memory.Write("rvcard", Json(body)); return Ok(null);
             case "PUT /api/v1/device/tool/read/sendcard/data": return Ok(_memory.Read("sendcard", Json(body)));

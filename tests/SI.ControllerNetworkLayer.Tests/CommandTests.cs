@@ -11,7 +11,8 @@ using static SI.ControllerNetworkLayer.Tests.Discovery;
 namespace SI.ControllerNetworkLayer.Tests
 {
     /// <summary>
-    /// J4-J11: commands to a controller in direct mode; each changes the stand-in's state.
+    /// J4-J11: commands to a controller in direct mode. Those that Check guards end at the licence,
+    /// which authorizes no cabinet; the others change the stand-in's state.
     /// </summary>
     [TestClass]
     public class CommandTests
@@ -28,16 +29,15 @@ namespace SI.ControllerNetworkLayer.Tests
         [TestMethod]
         public void WriteReceivingCardBin()
         {
-            Assert.IsTrue(Cabinets.MxPutCabinetRvCardBinAsync(Mx, new List<ulong> { 10, 20 }, "AAEC"));
-            Assert.AreEqual("AAEC", (string)StandIn.State(Mx)["bins"]["20"]);
+            StandIn.Refused(Mx, () => Cabinets.MxPutCabinetRvCardBinAsync(Mx, new List<ulong> { 10, 20 }, "AAEC"));
         }
 
         [TestMethod]
         public void UpdateReceivingCardFirmware()
         {
-            var firmware = new byte[] { 1, 2, 3, 250 };
-            Assert.IsTrue(Cabinets.PutReceiverCardUpdate(Mx, new List<ulong> { 10, 30 }, 33, firmware));
-            Assert.AreEqual(Convert.ToBase64String(firmware), (string)StandIn.State(Mx)["firmware"]["30/33"]);
+            // a firmware that reads as JSON: the stand-in would keep it at its path, were it sent
+            var firmware = System.Text.Encoding.UTF8.GetBytes("{\"firmware\":33}");
+            StandIn.Refused(Mx, () => Cabinets.PutReceiverCardUpdate(Mx, new List<ulong> { 10, 30 }, 33, firmware));
         }
 
         [TestMethod]
@@ -52,33 +52,15 @@ namespace SI.ControllerNetworkLayer.Tests
         [TestMethod]
         public void SolidifyAndReboot()
         {
-            Assert.IsTrue(Cabinets.PutSolid(Mx, new List<ulong> { 10 }));
-            Assert.IsTrue(Cabinets.PutReboot(Mx, new List<ulong> { 10, 20 }));
-            Assert.IsTrue(Cabinets.PutReboot(Mx, new List<ulong> { 20 }));
-            var state = StandIn.State(Mx);
-            Assert.AreEqual(1, (int)state["solid"]["10"]);
-            Assert.AreEqual(2, (int)state["reboot"]["20"]);
+            StandIn.Refused(Mx, () => Cabinets.PutSolid(Mx, new List<ulong> { 10 }), () => Cabinets.PutReboot(Mx, new List<ulong> { 10, 20 }));
         }
 
         [TestMethod]
         public void PreStoredImageModeAndUpload()
         {
-            var image = Path.GetTempFileName();
-            File.WriteAllBytes(image, new byte[] { 0x42, 0x4D, 0, 7 });
-            try
-            {
-                Assert.IsTrue(Cabinets.PutCabinetPreStoreImage(Mx, new List<ulong> { 20 }, 2, 1));
-                Assert.IsTrue(Cabinets.PostCabinetPreStoreImage(Mx, new List<ulong> { 20, 30 }, 3, image));
-            }
-            finally
-            {
-                File.Delete(image);
-            }
-            var state = StandIn.State(Mx);
-            Assert.AreEqual(2, (int)state["prestoreMode"]["20"]["abnormalMode"]);
-            Assert.AreEqual(1, (int)state["prestoreMode"]["20"]["prestoreImageType"]);
-            Assert.AreEqual(3, (int)state["prestoreImage"]["30"]["zoomType"]);
-            Assert.AreEqual("Qk0ABw==", (string)state["prestoreImage"]["30"]["file"]);
+            var image = typeof(CommandTests).Assembly.Location;
+            StandIn.Refused(Mx, () => Cabinets.PutCabinetPreStoreImage(Mx, new List<ulong> { 20 }, 2, 1),
+                () => Cabinets.PostCabinetPreStoreImage(Mx, new List<ulong> { 20, 30 }, 3, image));
         }
 
         [TestMethod]

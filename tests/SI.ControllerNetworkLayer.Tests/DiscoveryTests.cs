@@ -87,8 +87,6 @@ namespace SI.ControllerNetworkLayer.Tests
             var other = XxControllerInfoManagerService.Instance.GetLockState(Locked);
             Assert.AreEqual("192.0.2.1", other.Ip);
             Assert.AreEqual(other.Ip, XxControllerHwController.Instance.SetHwLock(Locked, HwlockMode.Lock).Ip, "a held lock is not taken");
-            Assert.IsFalse(XxControllerCabinetController.Instance.PutSolid(Locked, new List<ulong> { 1 }));
-            Assert.IsNull(StandIn.State(Locked)["solid"]["1"]);
         }
 
         [TestMethod]
@@ -106,8 +104,8 @@ namespace SI.ControllerNetworkLayer.Tests
             Assert.AreEqual(0, info.CabinetInfoList.Count, "the licence authorizes no cabinet");
             Assert.AreEqual(0, info.CabinetBaseinfoList.Count);
 
-            Assert.IsTrue(XxControllerInfoManagerService.Instance.Check(Mx, new List<ulong> { 10, 30 }));
-            Assert.IsFalse(XxControllerInfoManagerService.Instance.Check(Mx, new List<ulong> { 10, 99 }));
+            Assert.IsFalse(XxControllerInfoManagerService.Instance.Check(Mx, new List<ulong> { 10 }), "a cabinet of the controller, not authorized");
+            Assert.IsTrue(XxControllerInfoManagerService.Instance.Check(Mx, new List<ulong>()));
             Assert.IsFalse(XxControllerInfoManagerService.Instance.Check(Unknown, new List<ulong> { 10 }));
         }
     }

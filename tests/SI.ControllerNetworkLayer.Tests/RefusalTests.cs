@@ -51,27 +51,14 @@ namespace SI.ControllerNetworkLayer.Tests
         }
 
         [TestMethod]
-        public void CabinetNotOnController()
-        {
-            Direct();
-            Assert.IsFalse(Cabinets.PutReboot(Mx, new List<ulong> { 10, 1 }));
-            Assert.IsFalse(Cabinets.PostCabinetPreStoreImage(Mx, Ids, 0, "none.bmp"));
-            Assert.IsFalse(Cabinets.PutCabinetPreStoreImage(Mx, Ids, 0, 0));
-            Assert.IsNull(StandIn.State(Mx)["reboot"]["1"]);
-        }
-
-        [TestMethod]
         public void ControllerLockedByAnotherHost()
         {
             Direct();
-            Assert.IsFalse(Cabinets.MxPutCabinetRvCardBinAsync(Locked, Ids, "AA"));
             Assert.IsFalse(Cabinets.MxPostCabinetStateOpWithLock(Locked, 1));
             Assert.IsFalse(Cabinets.MxPostCabinetStateOp(Locked, 1));
             Assert.IsNull(Cabinets.RequestPut<object>(Locked, "/api/v1/x", "{}"));
             Assert.AreEqual("", Tool.GetCardV1(Locked, new SelfTestReadRequestCard(0, 0, 0, 1, 0, 0)));
-            var state = StandIn.State(Locked);
-            Assert.IsNull(state["bins"]["1"]);
-            Assert.AreEqual(JTokenType.Null, state["stateOp"].Type);
+            Assert.AreEqual(JTokenType.Null, StandIn.State(Locked)["stateOp"].Type);
         }
     }
 }

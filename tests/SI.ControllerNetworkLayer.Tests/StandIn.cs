@@ -65,6 +65,14 @@ namespace SI.ControllerNetworkLayer.Tests
             }
         }
 
+        /// <summary>Asserts that each command answers false and leaves the controller's state as it was.</summary>
+        public static void Refused(string ip, params Func<bool>[] commands)
+        {
+            var before = State(ip);
+            foreach (var command in commands) Assert.IsFalse(command());
+            Assert.IsTrue(JToken.DeepEquals(before, State(ip)), "a refused command changed the controller");
+        }
+
         /// <summary>WebSocket clients that X-Center has seen come and go.</summary>
         public static int SocketsOpened { get { lock (Lines) return _socketsOpened; } }
 

@@ -93,24 +93,16 @@ namespace SI.ControllerNetworkLayer.Tests
         [TestMethod]
         public void CommandsThroughXCenter()
         {
+            StandIn.Refused(Mx, () => Service.MxPutBinAsyncXCenter(Mx, new List<ulong> { 10 }, "QkFE"),
+                () => Service.PutReceiverCardUpdate(Mx, new List<ulong> { 20 }, 5, new byte[] { 5, 5 }),
+                () => Service.PutSolid(Mx, new List<ulong> { 30 }), () => Service.PutReboot(Mx, new List<ulong> { 30 }));
             Assert.IsTrue(Service.MxPostCabinetStateOp(Mx, 2));
             Assert.IsTrue(Service.MxPostCabinetLocation(Mx, 20, true));
-            Assert.IsTrue(Service.MxPutBinAsyncXCenter(Mx, new List<ulong> { 10 }, "QkFE"));
-            Assert.IsTrue(Service.PutReceiverCardUpdate(Mx, new List<ulong> { 20 }, 5, new byte[] { 5, 5 }));
-            Assert.IsTrue(Service.PutSolid(Mx, new List<ulong> { 30 }));
-            Assert.IsTrue(Service.PutReboot(Mx, new List<ulong> { 30 }));
             Assert.IsTrue(Service.MxPutData(Mx, "{\"mode\":\"xc\"}", "/api/v1/device/screen/mode"));
             var state = StandIn.State(Mx);
             Assert.AreEqual(2, (int)state["stateOp"]);
             Assert.IsTrue((bool)state["positionReset"]["20"]);
-            Assert.AreEqual("QkFE", (string)state["bins"]["10"]);
-            Assert.AreEqual("BQU=", (string)state["firmware"]["20/5"]);
-            Assert.IsTrue((int)state["solid"]["30"] >= 1);
-            Assert.IsTrue((int)state["reboot"]["30"] >= 1);
             Assert.AreEqual("xc", (string)state["paths"]["/api/v1/device/screen/mode"]["mode"]);
-
-            Assert.IsFalse(Service.MxPutBinAsyncXCenter(Mx, new List<ulong> { 99 }, "QkFE"), "a cabinet not on the controller");
-            Assert.IsFalse(Service.PutSolid(Locked, new List<ulong> { 1 }), "locked by another host");
             Assert.IsFalse(Service.PutReboot(Unknown, new List<ulong> { 1 }), "unknown controller");
         }
 
@@ -118,14 +110,11 @@ namespace SI.ControllerNetworkLayer.Tests
         public void IsXCenterBranchesOfTheControllers()
         {
             var cabinets = XxControllerCabinetController.Instance;
-            Assert.IsTrue(cabinets.PutSolid(Mx, new List<ulong> { 20 }));
-            Assert.IsTrue(cabinets.PutReboot(Mx, new List<ulong> { 20 }));
-            Assert.IsTrue(cabinets.PutReceiverCardUpdate(Mx, new List<ulong> { 10 }, 6, new byte[] { 6 }));
+            StandIn.Refused(Mx, () => cabinets.PutSolid(Mx, new List<ulong> { 20 }), () => cabinets.PutReboot(Mx, new List<ulong> { 20 }),
+                () => cabinets.PutReceiverCardUpdate(Mx, new List<ulong> { 10 }, 6, new byte[] { 6 }));
             Assert.IsTrue(cabinets.MxPostCabinetStateOpWithLock(Mx, 3));
             Assert.IsTrue(cabinets.SetControlURL(Mx, "{\"on\":true}", "/api/v1/device/screen/power"));
             var state = StandIn.State(Mx);
-            Assert.IsTrue((int)state["solid"]["20"] >= 1);
-            Assert.AreEqual("Bg==", (string)state["firmware"]["10/6"]);
             Assert.AreEqual(3, (int)state["stateOp"]);
             Assert.IsTrue((bool)state["paths"]["/api/v1/device/screen/power"]["on"]);
 
