@@ -38,11 +38,8 @@ namespace SI.ControllerNetworkLayer.Tests
             {
                 // announced and found, not yet read by a rescan
                 Assert.IsTrue(StandIn.WaitFor(() => XxDeviceInfoManagerService.Instance.GetDeviceInfo(Mx) != null));
-                var before = StandIn.State(Mx);
-                Assert.IsFalse(Cabinets.PutSolid(Mx, new List<ulong> { 10 }));
-                Assert.IsFalse(Cabinets.MxPostCabinetStateOp(Mx, 1));
-                Assert.IsFalse(Tool.WriteV1(Mx, new SelfTestWriteRequestV1(0, 0, 0, new byte[1], 0, false)));
-                Assert.IsTrue(JToken.DeepEquals(before, StandIn.State(Mx)));
+                StandIn.Refused(Mx, () => Cabinets.PutSolid(Mx, new List<ulong> { 10 }), () => Cabinets.MxPostCabinetStateOp(Mx, 1),
+                    () => Tool.WriteV1(Mx, new SelfTestWriteRequestV1(0, 0, 0, new byte[1], 0, false)));
             }
             finally
             {
