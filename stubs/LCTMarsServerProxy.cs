@@ -1,6 +1,7 @@
 // Stand-in for SI.MarsProxy.Mars.LCTMarsServerProxy, the Mars server and the serial controllers
 // behind it (a device): an in-memory register image per equipment, sender card, output port and
-// card index. ReadData answers false where no image is there; WriteData fills the image.
+// card index. ReadData answers false where no image is there or none of the range was written;
+// WriteData fills the image.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using SI.MarsProxy.Mode;
@@ -29,16 +30,17 @@ namespace SI.MarsProxy.Mars
                 return false;
             }
             data = new byte[length];
+            bool written = false;
             lock (image)
             {
                 for (uint i = 0; i < length; i++)
                 {
                     byte value;
-                    image.TryGetValue(address + i, out value);
+                    written |= image.TryGetValue(address + i, out value);
                     data[i] = value;
                 }
             }
-            return true;
+            return written;
         }
 
         public bool WriteData(byte[] data, uint address, Equipment equipment, byte portIndex = ControllerPort, ushort cardIndex = ControllerCard, byte senderIndex = 0)

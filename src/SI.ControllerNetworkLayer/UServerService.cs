@@ -88,7 +88,7 @@ namespace SI.ControllerNetworkLayer
         /// <returns></returns>
         public string GetData(string ip, SelfTestReadUServer requestV1, int? clientTimeout = null)
         {
-            return UServerAPI.Instance.GetDataUserver(ControllerUServers.FirstOrDefault(r => r.ip.Equals(ip)), requestV1);
+            return UServerAPI.Instance.GetDataUserver(ControllerUServers.FirstOrDefault(r => r.ip.Equals(ip)), requestV1, clientTimeout ?? 150000);
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace SI.ControllerNetworkLayer
         /// <returns></returns>
         public bool WriteData(string ip, SelfTestWriteUServer requestV1, int? clientTimeout = null)
         {
-            return UServerAPI.Instance.WriteDataUserver(ControllerUServers.FirstOrDefault(r => r.ip.Equals(ip)), requestV1, 30000);
+            return UServerAPI.Instance.WriteDataUserver(ControllerUServers.FirstOrDefault(r => r.ip.Equals(ip)), requestV1, clientTimeout ?? 30000);
         }
 
         /// <summary>

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Net.Sockets;
 using System.Threading;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using SI.ControllerMode;
@@ -54,6 +56,16 @@ namespace SI.ControllerNetworkLayer.Tests
                 Assert.IsNull(XxDeviceInfoManagerService.Instance.GetDeviceInfo(Mx), "a stopped scan still listens");
                 XxControllerScanService.Instance.StartScan();
                 Assert.IsTrue(StandIn.WaitFor(() => XxDeviceInfoManagerService.Instance.GetDeviceInfo(Mx) != null));
+
+                using (var udp = new UdpClient())
+                {
+                    udp.Send(new byte[] { (byte)'{', (byte)'}' }, 2, "127.0.0.1", 54623);   // no data field
+                }
+                for (int i = 0; i < 2; i++)   // the second round needs an announcement sent after the bad one
+                {
+                    XxDeviceInfoManagerService.Instance.RemoveDeviceInfo(Mx);
+                    Assert.IsTrue(StandIn.WaitFor(() => XxDeviceInfoManagerService.Instance.GetDeviceInfo(Mx) != null, 5), "a bad datagram ended the scan");
+                }
             }
             finally
             {
@@ -72,7 +84,16 @@ namespace SI.ControllerNetworkLayer.Tests
             Assert.AreEqual("MX0001", hw.Sn);
             Assert.IsNull(XxControllerHwController.Instance.GetHw(null));
             Assert.IsTrue(XxControllerHwController.Instance.GetHwVersion(mx));
-            Assert.IsFalse(XxControllerHwController.Instance.GetHwVersion(XxDeviceInfoManagerService.Instance.GetDeviceInfo(Cx)), "V1.0 has no output card info");
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");   // "1.0" reads as 10 where the dot groups digits
+            try
+            {
+                Assert.IsFalse(XxControllerHwController.Instance.GetHwVersion(XxDeviceInfoManagerService.Instance.GetDeviceInfo(Cx)), "V1.0 has no output card info");
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             CollectionAssert.AreEqual(new[] { 1, 2 }, XxControllerHwController.Instance.GetHwCards(mx).Select(c => c.SlotId).ToList());
             Assert.AreEqual(Mx, XxControllerHwController.Instance.GetHwIpAddress(Mx).Address);
             Assert.IsNull(XxControllerHwController.Instance.GetHwIpAddress(Unknown));

@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Common.Params;
 using Common.Public.Enums;
 using GalaSoft.MvvmLight.Messaging;
@@ -39,7 +42,7 @@ namespace SI.ControllerNetworkLayer.Tests
         private void Connect()
         {
             var opened = StandIn.SocketsOpened;
-            _listener.StartListener();
+            _listener.StartListenerAsync().Wait();
             Assert.IsTrue(StandIn.WaitFor(() => StandIn.SocketsOpened > opened && XxControllerListener.ConnectionState == XxControllerConnectionState.Connected));
         }
 
@@ -83,6 +86,32 @@ namespace SI.ControllerNetworkLayer.Tests
             System.Threading.Thread.Sleep(6000); // past the 5 s after which a lost connection is reopened
             Assert.AreEqual(opened, StandIn.SocketsOpened);
             Assert.AreEqual(0, LinkMessages);
+        }
+
+        [TestMethod]
+        public void TimedOutConnectionIsTriedAgain()
+        {
+            // a host that takes the connection and never answers the handshake
+            var silent = new TcpListener(IPAddress.Parse("127.0.0.7"), 19000);
+            silent.Start();
+            var attempts = new List<TcpClient>();
+            try
+            {
+                SelectedEquipmentManager.Instance.SelectedEquipmentList = new List<SelectedEquipment> { new SelectedEquipment { IpAddress = "127.0.0.7" } };
+                _listener.StartListener();
+                for (int i = 0; i < 2; i++)
+                {
+                    var attempt = silent.AcceptTcpClientAsync();
+                    Assert.IsTrue(attempt.Wait(TimeSpan.FromSeconds(30)), "no attempt " + (i + 1));   // 15 s to time out, 5 s to try again
+                    attempts.Add(attempt.Result);
+                }
+            }
+            finally
+            {
+                _listener.ForceDisconnect();
+                attempts.ForEach(a => a.Close());
+                silent.Stop();
+            }
         }
 
         [TestMethod]

@@ -48,7 +48,8 @@ namespace SI.ControllerNetworkLayer.Tests
             Proxy.WriteData(links, 0x02000000, named);
             Proxy.WriteData(new byte[] { 0b0001, 0, 0, 0 }, 0x02010000, named);   // port 16
             Card(named, 0, 0, 0, 0x1234, "A10s_V4.6", "SI", "CB500");
-            Card(named, 0, 0, 1, 0x1235);
+            Card(named, 0, 0, 1, 0x1235);   // its cabinet region does not read
+            Card(named, 0, 0, 2, 0x1239);
             Card(named, 0, 1, 0, 0x1236, "not linked");
             Card(named, 0, 16, 0, 0x1237, "B20");
             Card(other, 0, 0, 0, 0x1238, "not named");
@@ -59,7 +60,7 @@ namespace SI.ControllerNetworkLayer.Tests
             Assert.AreEqual(EquipmentConnectionMode.Mars, controller.ConnectionMode);
             Assert.AreEqual("Unknown V4.1.0.7", controller.ControllerInfo.HwVersion);
             var boards = Boards("COM3");
-            CollectionAssert.AreEqual(new[] { "COM3_0_0_0", "COM3_0_0_1", "COM3_0_16_0" }, boards.Select(b => b.Id2).ToList());
+            CollectionAssert.AreEqual(new[] { "COM3_0_0_0", "COM3_0_0_1", "COM3_0_0_2", "COM3_0_16_0" }, boards.Select(b => b.Id2).ToList());
             Assert.AreEqual(0x1234, boards[0].BasicProp.ModelId);
             Assert.AreEqual("12.34.ab.0", boards[0].BasicProp.UserVer);
             Assert.AreEqual("A10s_V4.6", boards[0].CabinetInfo.RvCardName);
@@ -69,8 +70,8 @@ namespace SI.ControllerNetworkLayer.Tests
             Assert.AreEqual("unknown", boards[1].CabinetInfo.Manufacture);
             Assert.AreEqual("unknown", boards[1].CabinetInfo.CabType);
             Assert.AreEqual(1u, boards[1].CabinetInfo.Index);
-            Assert.AreEqual(16, boards[2].CabinetInfo.OutputId);
-            Assert.AreEqual(0, boards[2].SenderIndex);
+            Assert.AreEqual(16, boards[3].CabinetInfo.OutputId);
+            Assert.AreEqual(0, boards[3].SenderIndex);
 
             Assert.AreEqual(EquipmentConnectionMode.Mars, EquipmentManagerService.Instance.GetControllerInfo("COM4").ConnectionMode);
             Assert.AreEqual(0, Boards("COM4").Count, "only the named controller's cards are read");

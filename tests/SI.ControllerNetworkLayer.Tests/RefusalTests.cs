@@ -25,6 +25,7 @@ namespace SI.ControllerNetworkLayer.Tests
             Assert.IsFalse(Cabinets.MxPostCabinetStateOpWithLock(Unknown, 1));
             Assert.IsFalse(Cabinets.SetControlURL(Unknown, "{}", "/api/v1/x"));
             Assert.IsNull(Cabinets.RequestGet<object>(Unknown, "/api/v1/x"));
+            Assert.IsFalse(Cabinets.RequestPost<object>(Unknown, "/api/v1/x", "{}"));
             Assert.AreEqual("", Tool.GetV1(Unknown, new SelfTestReadRequestV1(0, 0, 0, 1, 0, 0)));
             Assert.IsFalse(Tool.WriteCardV1(Unknown, new SelfTestWriteRequestCard(0, 0, 0, new byte[1], 0, false)));
         }

@@ -103,6 +103,8 @@ namespace SI.ControllerNetworkLayer.Tests
             Assert.AreEqual(2, (int)state["stateOp"]);
             Assert.IsTrue((bool)state["positionReset"]["20"]);
             Assert.AreEqual("xc", (string)state["paths"]["/api/v1/device/screen/mode"]["mode"]);
+            Assert.IsTrue(Service.MxPutData(Cx, "{\"mode\":\"cx\"}", "/api/v1/device/screen/mode"));
+            Assert.AreEqual("cx", (string)StandIn.State(Cx)["paths"]["/api/v1/device/screen/mode"]["mode"], "the controller named, not the first selected");
             Assert.IsFalse(Service.PutReboot(Unknown, new List<ulong> { 1 }), "unknown controller");
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using CoreHelper;
 using Frame.Utilities.Helper;
@@ -77,7 +78,7 @@ namespace SI.ControllerNetworkLayer
                     return false;
                 }
                 double version = 1;
-                if (double.TryParse(versionStr.Substring(1), out version) && version >= 1.1)
+                if (double.TryParse(versionStr.Substring(1), NumberStyles.Float, CultureInfo.InvariantCulture, out version) && version >= 1.1)
                 {
                     return true;
                 }

@@ -46,11 +46,9 @@ namespace SI.ControllerNetworkLayer
 
         public XxControllerInfo GetControllerInfo(string ip)
         {
-            if (_xxControllerInfoTable.ContainsKey(ip))
-            {
-                return _xxControllerInfoTable[ip];
-            }
-            return null;
+            XxControllerInfo controllerInfo;
+            _xxControllerInfoTable.TryGetValue(ip, out controllerInfo);
+            return controllerInfo;
         }
 
         public bool Check(string ip, List<ulong> receiverCardIdList)
@@ -349,8 +347,8 @@ namespace SI.ControllerNetworkLayer
                     }
                     JsonCabinetInfo cabinetInfo = new JsonCabinetInfo();
                     byte[] cabinetData;
-                    readStatus = LCTMarsServerProxy.Instance.ReadData(out cabinetData, 0x0600_0200, 256, equipment, i, index, 500, "", j, 1);
-                    if (readStatus && cabinetData[0] == 0x5A)
+                    bool cabinetReadResult = LCTMarsServerProxy.Instance.ReadData(out cabinetData, 0x0600_0200, 256, equipment, i, index, 500, "", j, 1);
+                    if (cabinetReadResult && cabinetData[0] == 0x5A)
                     {
                         cabinetInfo.Manufacture = Encoding.ASCII.GetString(cabinetData.Skip(0x00A0).Take(0x20).ToArray()).Trim();
                         cabinetInfo.CabType = Encoding.ASCII.GetString(cabinetData.Skip(0x00C0).Take(0x20).ToArray()).Trim();

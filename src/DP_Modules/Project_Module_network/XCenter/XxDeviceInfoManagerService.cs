@@ -80,11 +80,9 @@ namespace SI.ControllerNetworkLayer
        /// <returns></returns>
        public XxDeviceInfo GetDeviceInfo(string ip)
        {
-           if ( _deviceInfoTable.ContainsKey(ip))
-           {
-               return _deviceInfoTable[ip];
-           }
-           return null;
+           XxDeviceInfo deviceInfo;
+           _deviceInfoTable.TryGetValue(ip, out deviceInfo);
+           return deviceInfo;
        }
 
        /// <summary>

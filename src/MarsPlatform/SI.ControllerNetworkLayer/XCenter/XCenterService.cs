@@ -451,7 +451,7 @@ namespace SI.ControllerNetworkLayer.XCenter
             {
                 return false;
             }
-            var result = XCenterAPI.Instance.MxPUT(this.ControllerXCenters.FirstOrDefault(r => r.Ip.Equals(NormalSingleton<SelectedEquipmentManager>.Instance.SelectedEquipmentList[0].IpAddress)), jsonStr, url);
+            var result = XCenterAPI.Instance.MxPUT(this.ControllerXCenters.FirstOrDefault(r => r.Ip.Equals(ip)), jsonStr, url);
             return result;
         }
     }

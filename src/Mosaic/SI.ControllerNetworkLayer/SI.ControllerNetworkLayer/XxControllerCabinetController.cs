@@ -176,7 +176,7 @@ namespace SI.ControllerNetworkLayer
                 var body = new Dictionary<string, Object>();
                 body["idList"] = idList;
                 body["bin"] = bin;
-                body["notRefreshCard"] = isRefreshCard;
+                body["notRefreshCard"] = !isRefreshCard;
                 string jsonContent = JsonUtils.ToJson(body);
                 //url和json内容
                         HttpResult result = HttpRequestAccesser.HttpRequestNew(baseUrl + "/api/v1/device/cabinet/rvcardbin", jsonContent, "PUT", "application/json", null, 150000, "");
@@ -985,6 +985,7 @@ namespace SI.ControllerNetworkLayer
         public bool RequestPost<T>(String ip, string url, string content, int timeOut = 10) where T : class
         {
             T result = null;
+            bool posted = false;
             Task.WaitAll(ChipCommon.Helper.Net40Helper.Run(() =>
             {
                 try
@@ -1021,13 +1022,14 @@ namespace SI.ControllerNetworkLayer
                         DefaultLogger.Instance.Log(Tag, string.Format("RequestPost ProcessResponse failed ModelId ={0} ", deviceInfo.ModelId) + "PostUrl:" + baseUrl + url + "RequestContent:" + content);
                     }
                     result = sr?.Data;
+                    posted = sr?.Code == 0;
                 }
                 catch (Exception fi)
                 {
                     DefaultLogger.Instance.Log(Tag, "RequestPost Exception =" + fi.ToString());
                 }
             }));
-            return true;
+            return posted;
         }
 
 

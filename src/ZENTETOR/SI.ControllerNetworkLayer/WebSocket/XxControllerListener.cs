@@ -112,6 +112,7 @@ namespace SI.ControllerNetworkLayer
             catch (Exception ex) 
             {
                 LogHelper.WriteLog(new MsgInfo() { Caption = "WebSocket启动监听：", Content = $"连接失败: {ex.Message}", ErrLevel = ErrLevel.Error }); 
+                UpdateConnectionState(XxControllerConnectionState.Disconnected);
                 AttemptReconnect();
             }
             finally
@@ -130,6 +131,7 @@ namespace SI.ControllerNetworkLayer
             };
 
             _webSocket.Closed += (sender, e) => {
+                if (sender != _webSocket) return; // 已关闭替换的旧连接
 
                 LogHelper.WriteLog(new MsgInfo() { Caption = "WebSocket连接：", Content = $"连接关闭: {e}", ErrLevel = ErrLevel.Error });
 
@@ -137,6 +139,7 @@ namespace SI.ControllerNetworkLayer
             };
 
             _webSocket.Error += (sender, e) => {
+                if (sender != _webSocket) return; // 已关闭替换的旧连接
                 LogHelper.WriteLog(new MsgInfo() { Caption = "WebSocket错误：", Content = $"连接错误: {e.Exception.Message}", ErrLevel = ErrLevel.Error });
                 HandleWebSocketError(e.Exception);
             };
@@ -243,6 +246,7 @@ namespace SI.ControllerNetworkLayer
         {
             LogHelper.WriteLog(nameof(XxControllerListener), "强制断开连接", ErrLevel.Info);
             CloseWebSocket();
+            UpdateConnectionState(XxControllerConnectionState.Disconnected);
         }
         
 
@@ -267,7 +271,7 @@ namespace SI.ControllerNetworkLayer
         {
             if (_syncContext != null)
             {
-                _syncContext.Post(_ => ConnectionState = state, null);
+                _syncContext.Send(_ => ConnectionState = state, null);
             }
             else
             {
@@ -361,7 +365,7 @@ namespace SI.ControllerNetworkLayer
             var currentFrameRateKey = "currentFrameRate";
             if (keyValuePairs.Count > 0 && keyValuePairs.Exists(r => r.Key.ToLower().Contains(currentFrameRateKey.ToLower())))
             {
-                var frameRateStr = keyValuePairs.Find(r => r.Key == currentFrameRateKey).Value;
+                var frameRateStr = keyValuePairs.Find(r => r.Key.ToLower().Contains(currentFrameRateKey.ToLower())).Value;
                 UpdateFrameRate(double.Parse(frameRateStr));
             }
 
@@ -374,7 +378,8 @@ namespace SI.ControllerNetworkLayer
         /// <param name="strList"></param>
         private static void GetJsonKeyValue(string json, ref List<KeyValuePair<string, string>> strList)
         {
-            JArray objArray = (JArray)JsonConvert.DeserializeObject(json);
+            var parsed = JsonConvert.DeserializeObject(json);
+            JArray objArray = parsed as JArray ?? new JArray(parsed);
             foreach (var item in objArray)
             {
                 JObject jsonObj = (JObject)item;

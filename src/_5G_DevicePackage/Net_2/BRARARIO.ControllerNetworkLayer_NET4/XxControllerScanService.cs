@@ -83,11 +83,10 @@ namespace SI.ControllerNetworkLayer
                 var ipep = new IPEndPoint(IPAddress.Parse("0.0.0.0"), ScanPort_new);
                 _udpServer_new = new UdpClient();
                 var socket = new Socket(System.Net.Sockets.AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                _udpServer_new.Client = socket;
                 // 重用地址
                 socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
                 socket.Bind(ipep);
-
-                _udpServer_new.Client = socket;
 
                 IsServiceStarted = true;
             }
@@ -120,6 +119,11 @@ namespace SI.ControllerNetworkLayer
                     {
                         NormalSingleton<XxDeviceInfoManagerService>.Instance.AddDeviceInfos(devices);
                     }
+                }
+                catch (Exception ex) when (_udpServer_new != null && !(ex is SocketException || ex is ObjectDisposedException || ex is ThreadAbortException))
+                {
+                    // 无效数据报：丢弃，继续接收；停止扫描后的异常仍退出线程
+                    DefaultLogger.Instance.Log(Tag, "无效数据 Exception=" + ex.ToString());
                 }
                 catch (Exception ex)
                 {

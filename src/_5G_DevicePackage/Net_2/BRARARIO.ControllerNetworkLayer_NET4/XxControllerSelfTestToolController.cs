@@ -31,7 +31,7 @@ namespace SI.ControllerNetworkLayer
             {
                 if (NormalSingleton<SelectedEquipmentManager>.Instance.IsUServer)
                 {
-                    return NormalSingleton<UServerService>.Instance.GetData(ip, new SelfTestReadUServer(requestV1.OutputIndex, requestV1.CardIndex, (int)requestV1.Address,requestV1.SubCardId, requestV1.DataLen));
+                    return NormalSingleton<UServerService>.Instance.GetData(ip, new SelfTestReadUServer(requestV1.OutputIndex, requestV1.CardIndex, (int)requestV1.Address,requestV1.SubCardId, requestV1.DataLen), clientTimeout);
                 }
                 if (NormalSingleton<SelectedEquipmentManager>.Instance.IsXCenter)
                 {
@@ -194,7 +194,7 @@ namespace SI.ControllerNetworkLayer
                 string url = CoreHelper.RestHelper.GetBaseUrl(deviceInfo.Ip, deviceInfo.ApiPort,deviceInfo.Https);
                 string jsonStr = JsonUtils.ToJson(requestV1);
 
-                HttpClient.HttpResult result = HttpClient.HttpRequestAccesser.HttpRequestNew(url + "/api/v1/device/tool/read/rvcard/data", jsonStr, "PUT", "application/json",null,150000);
+                HttpClient.HttpResult result = HttpClient.HttpRequestAccesser.HttpRequestNew(url + "/api/v1/device/tool/read/rvcard/data", jsonStr, "PUT", "application/json",null,clientTimeout ?? 150000);
 
                 if (result.code != HttpErrEnum.None)
                 {

@@ -5,6 +5,7 @@ using SI.ControllerMode.XxController;
 using SI.ControllerMode.XxController.XCenter;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -109,7 +110,7 @@ namespace SI.ControllerNetworkLayer.XCenter
                 }
 
                 double version = 1;
-                if (double.TryParse(value.Substring(1), out version))
+                if (double.TryParse(value.Substring(1), NumberStyles.Float, CultureInfo.InvariantCulture, out version))
                 {
                     if (version >= 1.1)
                         return true;
@@ -582,7 +583,7 @@ namespace SI.ControllerNetworkLayer.XCenter
                         Dictionary<string, object> dic = new Dictionary<string, object> { };
                         dic["idList"] = idList; //箱体ID列表
                         dic["bin"] = bin;
-                        dic["notRefreshCard"] = isRefreshCard;
+                        dic["notRefreshCard"] = !isRefreshCard;
                         var jsonStr = JsonUtils.ToJson(dic);  //发送到接口
 
                         var res1 = HttpRequestAccesser.HttpRequestWithHeader(url, jsonStr, "PUT", "application/json", 150000, GetHeder(deviceInfo));

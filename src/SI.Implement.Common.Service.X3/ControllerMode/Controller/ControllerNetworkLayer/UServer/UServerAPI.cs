@@ -303,7 +303,7 @@ namespace SI.ControllerNetworkLayer.UServer
                     });
                     param["cabinetIDs"] = list.ToArray();
                     param["binData"] = bin;
-                    param["notRefreshCard"] = 0;
+                    param["notRefreshCard"] = isRefreshCard ? 0 : 1;
                     var res = JsonUtils.ToJson(param);
                     var httpResult = HttpRequestAccesser.HttpRequestNew(UrlBase, res, "PUT", timeout: 150000, token: deviceInfo.Token);
                     if (httpResult.code != 0)
@@ -532,7 +532,7 @@ namespace SI.ControllerNetworkLayer.UServer
         /// <summary>
         /// 自检项读
         /// </summary>
-        public string GetDataUserver(ControllerUServer deviceInfo, SelfTestReadUServer requestV1)
+        public string GetDataUserver(ControllerUServer deviceInfo, SelfTestReadUServer requestV1, int clientTimeout = 150000)
         {
             try
             {
@@ -542,7 +542,7 @@ namespace SI.ControllerNetworkLayer.UServer
                 UrlBase = UrlBase + "/unico/v1/cabinet/read-data-transfer";
 
                 var res = JsonUtils.ToJson(requestV1);
-                var httpResult = HttpRequestAccesser.HttpRequestNew(UrlBase, res, "PUT", timeout: 150000, token: deviceInfo.Token);
+                var httpResult = HttpRequestAccesser.HttpRequestNew(UrlBase, res, "PUT", timeout: clientTimeout, token: deviceInfo.Token);
                 if (httpResult == null || httpResult.code != 0)
                 {
                     return "";
