@@ -215,15 +215,15 @@ namespace SI.ControllerNetworkLayer.UServer
                     cabinetBasicProp.UserVer = card.cabinetBaseInfo.workVer;
                     cabinetBaseinfoListAll.Add(cabinetBasicProp);
 
-                    JsonCabinetInfo childCardInfo = new JsonCabinetInfo();
-                    childCardInfo.OutputCardID = card.cabinetIdObj.slotId;
-                    childCardInfo.RvCardName = card.cabinetBaseInfo.modelName;
-                    childCardInfo.OutputId = (short)card.cabinetIdObj.connectorId;
-                    childCardInfo.Index = (uint)card.cabinetIndex;
-                    childCardInfo.ID = ulong.Parse(card.cabinetID);
-                    childCardInfo.CabType = card.cabinetBaseInfo.cabType;
-                    childCardInfo.Manufacture = card.cabinetPhysicalInfo.manuFacture;
-                    cabinetInfoList.Add(childCardInfo);
+                    JsonCabinetInfo cabinetInfo = new JsonCabinetInfo();
+                    cabinetInfo.OutputCardID = card.cabinetIdObj.slotId;
+                    cabinetInfo.RvCardName = card.cabinetBaseInfo.modelName;
+                    cabinetInfo.OutputId = (short)card.cabinetIdObj.connectorId;
+                    cabinetInfo.Index = (uint)card.cabinetIndex;
+                    cabinetInfo.ID = ulong.Parse(card.cabinetID);
+                    cabinetInfo.CabType = card.cabinetBaseInfo.cabType;
+                    cabinetInfo.Manufacture = card.cabinetPhysicalInfo.manuFacture;
+                    cabinetInfoList.Add(cabinetInfo);
                 }
                 if (cabinetBaseinfoListAll.Count == 0)
                 {
@@ -610,11 +610,11 @@ namespace SI.ControllerNetworkLayer.UServer
 
                     UrlBase = UrlBase + "/unico/v1/ledscreen/sync-lock";
 
-                    GenlockConfig glFrameFatePara = new GenlockConfig();
-                    glFrameFatePara.frameRate = val;
-                    glFrameFatePara.syncLockType = 3;
-                    glFrameFatePara.ledScreenID = 0xffff;
-                    var res = JsonUtils.ToJson(new List<GenlockConfig> { glFrameFatePara });
+                    GenlockConfig glFrameRatePara = new GenlockConfig();
+                    glFrameRatePara.frameRate = val;
+                    glFrameRatePara.syncLockType = 3;
+                    glFrameRatePara.ledScreenID = 0xffff;
+                    var res = JsonUtils.ToJson(new List<GenlockConfig> { glFrameRatePara });
                     var httpResult = HttpRequestAccesser.HttpRequestNew(UrlBase, res, "PUT", timeout: 150000,token:deviceInfo.Token);
                     if (httpResult == null || httpResult.code != 0)
                     {

@@ -397,8 +397,8 @@ namespace SI.ControllerNetworkLayer.XCenter
             {
                 return false;
             }
-            var request = XCenterAPI.Instance.MxPutSolidXCenter(this.ControllerXCenters.FirstOrDefault(r => r.Ip.Equals(ip)), idList);
-            return request;
+            var result = XCenterAPI.Instance.MxPutSolidXCenter(this.ControllerXCenters.FirstOrDefault(r => r.Ip.Equals(ip)), idList);
+            return result;
         }
         /// <summary>
         /// 机箱重启

@@ -58,9 +58,9 @@ namespace SI.ControllerNetworkLayer
         
                 return JsonUtils.ToObject<List<JsonCabinetInfo>>(result);
             }
-            catch (Exception fe)
+            catch (Exception ex)
             {
-                DefaultLogger.Instance.Log(Tag, "GetCabinet Exception=" + fe.ToString());
+                DefaultLogger.Instance.Log(Tag, "GetCabinet Exception=" + ex.ToString());
                 return null;
             }
       
@@ -104,9 +104,9 @@ namespace SI.ControllerNetworkLayer
         
                 return JsonUtils.ToObject<List<JsonCabinetBasicProp>>(result);
             }
-            catch (Exception fe)
+            catch (Exception ex)
             {
-                DefaultLogger.Instance.Log(Tag, "GetCabinetBaseinfo Exception=" + fe.ToString());
+                DefaultLogger.Instance.Log(Tag, "GetCabinetBaseinfo Exception=" + ex.ToString());
                 return null;
             }
 
@@ -190,9 +190,9 @@ namespace SI.ControllerNetworkLayer
                     }
                       
                 }
-                catch (Exception fk)
+                catch (Exception ex)
                 {
-                    DefaultLogger.Instance.Log(Tag, "MxPutCabinetRvCardBinAsync Exception =" + fk.ToString());
+                    DefaultLogger.Instance.Log(Tag, "MxPutCabinetRvCardBinAsync Exception =" + ex.ToString());
                     res = false;
                 }
 
@@ -274,9 +274,9 @@ namespace SI.ControllerNetworkLayer
                 DefaultLogger.Instance.Log(Tag, "PutCabinetRvUpdate ModelId=" + deviceInfo.ModelId);
                 return true;
             }
-            catch (Exception fq)
+            catch (Exception ex)
             {
-                DefaultLogger.Instance.Log(Tag, "PutCabinetRvUpdate Exception=" + fq.ToString());
+                DefaultLogger.Instance.Log(Tag, "PutCabinetRvUpdate Exception=" + ex.ToString());
                 return false;
             }
         }
@@ -350,9 +350,9 @@ namespace SI.ControllerNetworkLayer
 
                 return true;
             }
-            catch (Exception fo)
+            catch (Exception ex)
             {
-                DefaultLogger.Instance.Log(Tag, "PostCabinetStateOp Exception =" + fo.ToString());
+                DefaultLogger.Instance.Log(Tag, "PostCabinetStateOp Exception =" + ex.ToString());
 
                 return false;
             }
@@ -403,9 +403,9 @@ namespace SI.ControllerNetworkLayer
           
                 return true;
             }
-            catch (Exception ff)
+            catch (Exception ex)
             {
-                DefaultLogger.Instance.Log(Tag, "PostCabinetStateOp Exception =" + ff.ToString());
+                DefaultLogger.Instance.Log(Tag, "PostCabinetStateOp Exception =" + ex.ToString());
 
                 return false;
             }
@@ -486,9 +486,9 @@ namespace SI.ControllerNetworkLayer
                 }
                 
             }
-            catch(Exception fr)
+            catch(Exception ex)
             {
-                DefaultLogger.Instance.Log(Tag, "PutSolid Exception=" + fr.ToString());
+                DefaultLogger.Instance.Log(Tag, "PutSolid Exception=" + ex.ToString());
                 return false;
             }
 
@@ -572,9 +572,9 @@ namespace SI.ControllerNetworkLayer
                 }
 
             }
-            catch(Exception fr)
+            catch(Exception ex)
             {
-                DefaultLogger.Instance.Log(Tag, "PutReboot Exception =" + fr.ToString());
+                DefaultLogger.Instance.Log(Tag, "PutReboot Exception =" + ex.ToString());
                 return false;
             }
 
@@ -653,9 +653,9 @@ namespace SI.ControllerNetworkLayer
                 }
                 
             }
-            catch (Exception fp)
+            catch (Exception ex)
             {
-                DefaultLogger.Instance.Log(Tag, "PutCabinetPreStoreImage Exception =" + fp.ToString());
+                DefaultLogger.Instance.Log(Tag, "PutCabinetPreStoreImage Exception =" + ex.ToString());
 
                 return false;
             }
@@ -735,9 +735,9 @@ namespace SI.ControllerNetworkLayer
                 }
                 
             }
-            catch (Exception fo)
+            catch (Exception ex)
             {
-                LogHelper.WriteLog(Tag,fo);
+                LogHelper.WriteLog(Tag,ex);
 
                 return false;
             }
@@ -832,9 +832,9 @@ namespace SI.ControllerNetworkLayer
                     DefaultLogger.Instance.Log(Tag, string.Format("MxPutCabinetRvCardBinAsync ModelId ={0}", deviceInfo.ModelId));
                     _result = true;
                 }
-                catch (Exception fk)
+                catch (Exception ex)
                 {
-                    DefaultLogger.Instance.Log(Tag, "MxPutCabinetRvCardBinAsync Exception =" + fk.ToString());
+                    DefaultLogger.Instance.Log(Tag, "MxPutCabinetRvCardBinAsync Exception =" + ex.ToString());
                     _result = false;
                 }
             }));
@@ -908,9 +908,9 @@ namespace SI.ControllerNetworkLayer
                     }
                     result = sr?.Data;
                 }
-                catch (Exception fi)
+                catch (Exception ex)
                 {
-                    DefaultLogger.Instance.Log(Tag, "RequestGet Exception =" + fi.ToString());
+                    DefaultLogger.Instance.Log(Tag, "RequestGet Exception =" + ex.ToString());
                 }
             }));
             return result;
@@ -965,9 +965,9 @@ namespace SI.ControllerNetworkLayer
                     }
                     result = sr?.Data;
                 }
-                catch(Exception fi)
+                catch(Exception ex)
                 {
-                    DefaultLogger.Instance.Log(Tag, "RequestPut Exception =" + fi.ToString());
+                    DefaultLogger.Instance.Log(Tag, "RequestPut Exception =" + ex.ToString());
                 }
             }));
             return result;
@@ -1024,9 +1024,9 @@ namespace SI.ControllerNetworkLayer
                     result = sr?.Data;
                     posted = sr?.Code == 0;
                 }
-                catch (Exception fi)
+                catch (Exception ex)
                 {
-                    DefaultLogger.Instance.Log(Tag, "RequestPost Exception =" + fi.ToString());
+                    DefaultLogger.Instance.Log(Tag, "RequestPost Exception =" + ex.ToString());
                 }
             }));
             return posted;
@@ -1089,9 +1089,9 @@ namespace SI.ControllerNetworkLayer
                     result = sr?.Data;
 
                 }
-                catch (Exception fi)
+                catch (Exception ex)
                 {
-                    DefaultLogger.Instance.Log(Tag, "RequestDelete Exception =" + fi.ToString());
+                    DefaultLogger.Instance.Log(Tag, "RequestDelete Exception =" + ex.ToString());
                 }
             }));
             return result;

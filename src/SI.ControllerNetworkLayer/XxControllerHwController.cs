@@ -103,8 +103,8 @@ namespace SI.ControllerNetworkLayer
                 {
                     return null;
                 }
-                List<ChildCardInfo> controllerDetailInfo = JsonUtils.ToObject<List<ChildCardInfo>>(httpResult.data.ToString());
-                return controllerDetailInfo;
+                List<ChildCardInfo> cardInfos = JsonUtils.ToObject<List<ChildCardInfo>>(httpResult.data.ToString());
+                return cardInfos;
             }
             catch (Exception ex)
             {

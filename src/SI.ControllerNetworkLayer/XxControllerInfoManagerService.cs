@@ -228,7 +228,7 @@ namespace SI.ControllerNetworkLayer
         }
 
         //Reg State
-        private bool GetProtStates(int portNum, Equipment equipment, ref List<int> linkStates)
+        private bool GetPortStates(int portNum, Equipment equipment, ref List<int> linkStates)
         {
             byte[] data;
             var res = LCTMarsServerProxy.Instance.ReadData(out data, 0x0200_0000, 512, equipment);
@@ -284,7 +284,7 @@ namespace SI.ControllerNetworkLayer
 
             List<MarsControllerEquipment> scanList = new List<MarsControllerEquipment>();
             List<int> linkStates = new List<int>();
-            var res = GetProtStates(portNum, equipment, ref linkStates);
+            var res = GetPortStates(portNum, equipment, ref linkStates);
             if (!res)
                 return scanList;
 
