@@ -49,8 +49,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
                 string readPath = filesPath + @"\200.bin";
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("2000000", 16);
-                int lengthInt = 0x800;
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters200Address, 16);
+                int lengthInt = ThirdGenerationScanBoardPrimaryConstants.Parameters200Length;
 
                 var request = new SelfTestReadRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, lengthInt, 0, subCardId);
                 string result = XxControllerSelfTestToolController.Instance.GetV1(ip, request, 150000);
@@ -70,8 +70,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
                 string readPath = filesPath + @"\300.bin";
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("3000000", 16);
-                int lengthInt = 0x2000;
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters300Address, 16);
+                int lengthInt = ThirdGenerationScanBoardPrimaryConstants.Parameters300Length;
 
                 var request = new SelfTestReadRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, lengthInt, 0, subCardId);
                 string result = XxControllerSelfTestToolController.Instance.GetV1(ip, request, 150000);
@@ -91,8 +91,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
                 string readPath = filesPath + @"\400.bin";
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("4000000", 16);
-                int lengthInt = 65536;
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters400Address, 16);
+                int lengthInt = ThirdGenerationScanBoardPrimaryConstants.Parameters400Length;
 
                 var request = new SelfTestReadRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, lengthInt, 0, subCardId);
                 string result = XxControllerSelfTestToolController.Instance.GetV1(ip, request, 150000);
@@ -112,8 +112,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
                 string readPath = filesPath + @"\500.bin";
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("5000000", 16);
-                int lengthInt = 0xc00;
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters500Address, 16);
+                int lengthInt = ThirdGenerationScanBoardPrimaryConstants.Parameters500Length;
 
                 var request = new SelfTestReadRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, lengthInt, 0, subCardId);
                 string result = XxControllerSelfTestToolController.Instance.GetV1(ip, request, 150000);
@@ -133,8 +133,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
                 string readPath = filesPath + @"\600.bin";
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("6000000", 16);
-                int lengthInt = 0x400;
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters600Address, 16);
+                int lengthInt = ThirdGenerationScanBoardPrimaryConstants.Parameters600Length;
 
                 var request = new SelfTestReadRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, lengthInt, 0, subCardId);
                 string result = XxControllerSelfTestToolController.Instance.GetV1(ip, request, 150000);
@@ -154,8 +154,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
                 string readPath = filesPath + @"\e00.bin";
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("e000000", 16);
-                int lengthInt = 0x200;
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.ParametersE00Address, 16);
+                int lengthInt = ThirdGenerationScanBoardPrimaryConstants.ParametersE00Length;
 
                 var request = new SelfTestReadRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, lengthInt, 0, subCardId);
                 string result = XxControllerSelfTestToolController.Instance.GetV1(ip, request, 150000);
@@ -175,8 +175,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
                 string readPath = filesPath + @"\f00.bin";
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("f000000", 16);
-                int lengthInt = 0x800;
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.ParametersF00Address, 16);
+                int lengthInt = ThirdGenerationScanBoardPrimaryConstants.ParametersF00Length;
 
                 var request = new SelfTestReadRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, lengthInt, 0, subCardId);
                 string result = XxControllerSelfTestToolController.Instance.GetV1(ip, request, 150000);
@@ -196,8 +196,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
                 string readPath = filesPath + @"\1000.bin";
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("10000000", 16);
-                int lengthInt = 0x1000;
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters1000Address, 16);
+                int lengthInt = ThirdGenerationScanBoardPrimaryConstants.Parameters1000Length;
 
                 var request = new SelfTestReadRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, lengthInt, 0, subCardId);
                 string result = XxControllerSelfTestToolController.Instance.GetV1(ip, request, 150000);
@@ -217,8 +217,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
                 string readPath = filesPath + @"\1c00.bin";
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("1c000000", 16);
-                int lengthInt = 0x200;
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters1C00Address, 16);
+                int lengthInt = ThirdGenerationScanBoardPrimaryConstants.Parameters1C00Length;
 
                 var request = new SelfTestReadRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, lengthInt, 0, subCardId);
                 string result = XxControllerSelfTestToolController.Instance.GetV1(ip, request, 150000);
@@ -238,8 +238,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
                 string readPath = filesPath + @"\1b00.bin";
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("1b000000", 16);
-                int lengthInt = 0x200;
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters1B00Address, 16);
+                int lengthInt = ThirdGenerationScanBoardPrimaryConstants.Parameters1B00Length;
 
                 var request = new SelfTestReadRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, lengthInt, 0, subCardId);
                 string result = XxControllerSelfTestToolController.Instance.GetV1(ip, request, 150000);
@@ -259,8 +259,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
                 string readPath = filesPath + @"\1d00.bin";
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("1d000000", 16);
-                int lengthInt = 0x10000;
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters1D00Address, 16);
+                int lengthInt = ThirdGenerationScanBoardPrimaryConstants.Parameters1D00Length;
 
                 var request = new SelfTestReadRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, lengthInt, 0, subCardId);
                 string result = XxControllerSelfTestToolController.Instance.GetV1(ip, request, 150000);
@@ -333,8 +333,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
             {
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("2000000", 16);
-                byte[] data = XxControllerHelper.MakeClearPrimaryData(2048);
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters200Address, 16);
+                byte[] data = XxControllerHelper.MakeClearPrimaryData(ThirdGenerationScanBoardPrimaryConstants.Parameters200Length);
                 var request = new SelfTestWriteRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, data, -1, isBoardcast);
                 if (!isSingleBoard && isBoardcast)
                 {
@@ -359,8 +359,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
             {
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("3000000", 16);
-                byte[] data = XxControllerHelper.MakeClearPrimaryData(8192);
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters300Address, 16);
+                byte[] data = XxControllerHelper.MakeClearPrimaryData(ThirdGenerationScanBoardPrimaryConstants.Parameters300Length);
                 var request = new SelfTestWriteRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, data, -1, isBoardcast);
                 if (!isSingleBoard && isBoardcast)
                 {
@@ -385,8 +385,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
             {
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("4000000", 16);
-                byte[] data = XxControllerHelper.MakeClearPrimaryData(65536);
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters400Address, 16);
+                byte[] data = XxControllerHelper.MakeClearPrimaryData(ThirdGenerationScanBoardPrimaryConstants.Parameters400Length);
                 var request = new SelfTestWriteRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, data, -1, isBoardcast);
                 if (!isSingleBoard && isBoardcast)
                 {
@@ -411,8 +411,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
             {
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("5000000", 16);
-                byte[] data = XxControllerHelper.MakeClearPrimaryData(0xc00);
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters500Address, 16);
+                byte[] data = XxControllerHelper.MakeClearPrimaryData(ThirdGenerationScanBoardPrimaryConstants.Parameters500Length);
                 var request = new SelfTestWriteRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, data, -1, isBoardcast);
                 if (!isSingleBoard && isBoardcast)
                 {
@@ -437,8 +437,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
             {
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("6000000", 16);
-                byte[] data = XxControllerHelper.MakeClearPrimaryData(0x400);
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters600Address, 16);
+                byte[] data = XxControllerHelper.MakeClearPrimaryData(ThirdGenerationScanBoardPrimaryConstants.Parameters600Length);
                 var request = new SelfTestWriteRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, data, -1, isBoardcast);
                 if (!isSingleBoard && isBoardcast)
                 {
@@ -463,8 +463,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
             {
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("e000000", 16);
-                byte[] data = XxControllerHelper.MakeClearPrimaryData(0x200);
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.ParametersE00Address, 16);
+                byte[] data = XxControllerHelper.MakeClearPrimaryData(ThirdGenerationScanBoardPrimaryConstants.ParametersE00Length);
                 var request = new SelfTestWriteRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, data, -1, isBoardcast);
                 if (!isSingleBoard && isBoardcast)
                 {
@@ -489,8 +489,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
             {
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("f000000", 16);
-                byte[] data = XxControllerHelper.MakeClearPrimaryData(2048);
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.ParametersF00Address, 16);
+                byte[] data = XxControllerHelper.MakeClearPrimaryData(ThirdGenerationScanBoardPrimaryConstants.ParametersF00Length);
                 var request = new SelfTestWriteRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, data, -1, isBoardcast);
                 if (!isSingleBoard && isBoardcast)
                 {
@@ -515,8 +515,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
             {
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("10000000", 16);
-                byte[] data = XxControllerHelper.MakeClearPrimaryData(0x1000);
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters1000Address, 16);
+                byte[] data = XxControllerHelper.MakeClearPrimaryData(ThirdGenerationScanBoardPrimaryConstants.Parameters1000Length);
                 var request = new SelfTestWriteRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, data, -1, isBoardcast);
                 if (!isSingleBoard && isBoardcast)
                 {
@@ -541,8 +541,8 @@ namespace SI.ControllerNetworkLayer.SelfTestDoor
             {
                 int outputIndexInt = int.Parse(outputIndex);
                 int cardIndexInt = int.Parse(cardIndex);
-                int addressInt = Convert.ToInt32("1c000000", 16);
-                byte[] data = XxControllerHelper.MakeClearPrimaryData(0x200);
+                int addressInt = Convert.ToInt32(ThirdGenerationScanBoardPrimaryConstants.Parameters1C00Address, 16);
+                byte[] data = XxControllerHelper.MakeClearPrimaryData(ThirdGenerationScanBoardPrimaryConstants.Parameters1C00Length);
                 var request = new SelfTestWriteRequestV1(outputIndexInt, cardIndexInt, (uint)addressInt, data, -1, isBoardcast);
                 if (!isSingleBoard && isBoardcast)
                 {
