@@ -667,12 +667,7 @@ namespace SI.ControllerNetworkLayer.XCenter
                 }
                 if (controller.ConnectionMode == EquipmentConnectionMode.NetWork)
                 {
-                    {
-                        var addrHard = Convert.ToString(0x80000000, 10);
-
-                        uint val = uint.Parse(addrHard);
-                        requestV1.Address += val;
-                    }
+                    requestV1.Address += 0x80000000;
                 }
                 string url = RestHelper.GetXCenterBaseUrl("/api/v1/device/tool/read/rvcard/data");
                 string jsonStr = JsonUtils.ToJson(requestV1);  //发送到接口

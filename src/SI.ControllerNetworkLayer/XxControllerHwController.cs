@@ -70,7 +70,6 @@ namespace SI.ControllerNetworkLayer
                 {
                     return false;
                 }
-                Regex regex = new Regex(@"V\d+.\d+");
                 Match match = Regex.Match(httpResult.data.ToString(), @"V\d+.\d+");
                 string versionStr = match.Value;
                 if (string.IsNullOrWhiteSpace(versionStr))

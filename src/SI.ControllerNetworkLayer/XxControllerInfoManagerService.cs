@@ -235,7 +235,7 @@ namespace SI.ControllerNetworkLayer
             if (res)
             {
                 var link1 = data[31] & 0x0f;
-                linkStates.AddRange(GetLinkStates((int)link1));
+                linkStates.AddRange(GetLinkStates(link1));
                 var link5 = data[159] & 0x0f;
                 linkStates.AddRange(GetLinkStates(link5).Select(x => x + 4));
 
@@ -251,15 +251,15 @@ namespace SI.ControllerNetworkLayer
                     if (res)
                     {
                         var link17 = data[0] & 0x0f;
-                        linkStates.AddRange(GetLinkStates((int)link17).Select(x => x + 16));
+                        linkStates.AddRange(GetLinkStates(link17).Select(x => x + 16));
                         var link21 = data[1] & 0x0f;
-                        linkStates.AddRange(GetLinkStates((int)link21).Select(x => x + 20));
+                        linkStates.AddRange(GetLinkStates(link21).Select(x => x + 20));
 
 
                         var link25 = data[2] & 0x0f;
-                        linkStates.AddRange(GetLinkStates((int)link25).Select(x => x + 24));
+                        linkStates.AddRange(GetLinkStates(link25).Select(x => x + 24));
                         var link29 = data[3] & 0x0f;
-                        linkStates.AddRange(GetLinkStates((int)link29).Select(x => x + 28));
+                        linkStates.AddRange(GetLinkStates(link29).Select(x => x + 28));
                     }
                     else
                         return false;

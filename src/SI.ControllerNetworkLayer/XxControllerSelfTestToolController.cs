@@ -64,8 +64,7 @@ namespace SI.ControllerNetworkLayer
                 }
                 if (controllerInfo.ConnectionMode== EquipmentConnectionMode.XctrlMenuAndLocation)
                 {
-                    uint accesstoken = uint.Parse(System.Convert.ToString(2147483648, 10));
-                    requestV1.Address += accesstoken;
+                    requestV1.Address += 0x80000000;
                 }
 
 
@@ -187,8 +186,7 @@ namespace SI.ControllerNetworkLayer
                 }
                 if (controllerInfo.ConnectionMode == EquipmentConnectionMode.XctrlMenuAndLocation)
                 {
-                    uint accesstoken = uint.Parse(System.Convert.ToString(2147483648, 10));
-                    requestV1.Address += accesstoken;
+                    requestV1.Address += 0x80000000;
                 }
 
                 string url = CoreHelper.RestHelper.GetBaseUrl(deviceInfo.Ip, deviceInfo.ApiPort,deviceInfo.Https);
