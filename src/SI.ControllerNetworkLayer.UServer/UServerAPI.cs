@@ -30,7 +30,7 @@ namespace SI.ControllerNetworkLayer.UServer
             try
             {
 
-                string ipAndPort = $"http://127.0.0.1:19999/unico/v1/ucenter/device-list?clientType=10";
+                string ipAndPort = UrlsConstantsUSserver.DeviceList;
                 var httpResult = HttpRequestAccesser.HttpRequestNew(ipAndPort, "", "GET");
                 if (httpResult?.code!=0)
                 {

@@ -383,7 +383,7 @@ namespace SI.ControllerNetworkLayer.XCenter
         {
             try
             {
-                var url = RestHelper.GetXCenterBaseUrl($"/api/v1/device/cabinet/get/scanBoardRunLineTable");
+                var url = RestHelper.GetXCenterBaseUrl(UrlsConstantsXCenter.GetRunLineTable);
                 var client = new RestClient(url);
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Content-Type", "application/json");
@@ -394,7 +394,7 @@ namespace SI.ControllerNetworkLayer.XCenter
                 var response = client.Execute(request);
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 {
-                    LogHelper.WriteLog(new MsgInfo() { Content = $"{"/api/v1/device/cabinet/get/scanBoardRunLineTable"}接口响应状态失败：code={response.StatusCode},{response.Content}" });
+                    LogHelper.WriteLog(new MsgInfo() { Content = $"{UrlsConstantsXCenter.GetRunLineTable}接口响应状态失败：code={response.StatusCode},{response.Content}" });
                     return null;
                 }
 
@@ -403,7 +403,7 @@ namespace SI.ControllerNetworkLayer.XCenter
 
                 if (!RestHelper.ProcessResponse(content, ref data))
                 {
-                    LogHelper.WriteLog(new MsgInfo() { Content = $"{"/api/v1/device/cabinet/get/scanBoardRunLineTable"}接口响应状态失败：code={response.StatusCode},{response.Content},ProcessResponse" });
+                    LogHelper.WriteLog(new MsgInfo() { Content = $"{UrlsConstantsXCenter.GetRunLineTable}接口响应状态失败：code={response.StatusCode},{response.Content},ProcessResponse" });
                     return null;
                 }
                 var bScanBoardRunLineTable = JsonUtils.ToObject<Dictionary<string, object>>(data);
@@ -424,7 +424,7 @@ namespace SI.ControllerNetworkLayer.XCenter
         {
             try
             {
-                var url = RestHelper.GetXCenterBaseUrl($"/api/v1/device/cabinet/parse/scanBoardRunLineTable");
+                var url = RestHelper.GetXCenterBaseUrl(UrlsConstantsXCenter.ParseRunLineTable);
                 var client = new RestClient(url);
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Content-Type", "application/json");
@@ -436,7 +436,7 @@ namespace SI.ControllerNetworkLayer.XCenter
                 var response = client.Execute(request);
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 {
-                    LogHelper.WriteLog(new MsgInfo() { Content = $"{"/api/v1/device/cabinet/parse/scanBoardRunLineTable"}接口响应状态失败：code={response.StatusCode},{response.Content}" });
+                    LogHelper.WriteLog(new MsgInfo() { Content = $"{UrlsConstantsXCenter.ParseRunLineTable}接口响应状态失败：code={response.StatusCode},{response.Content}" });
                     return null;
                 }
 
@@ -445,7 +445,7 @@ namespace SI.ControllerNetworkLayer.XCenter
 
                 if (!RestHelper.ProcessResponse(content, ref data))
                 {
-                    LogHelper.WriteLog(new MsgInfo() { Content = $"{"/api/v1/device/cabinet/parse/scanBoardRunLineTable"}接口响应状态失败：code={response.StatusCode},{response.Content},ProcessResponse" });
+                    LogHelper.WriteLog(new MsgInfo() { Content = $"{UrlsConstantsXCenter.ParseRunLineTable}接口响应状态失败：code={response.StatusCode},{response.Content},ProcessResponse" });
                     return null;
                 }
                 var rcfgx2 = JsonUtils.ToObject<Dictionary<string, object>>(data);

@@ -247,7 +247,7 @@ namespace SI.ControllerNetworkLayer
       
                 var client = new RestClient(baseUrl);
                 client.Timeout = 600000;
-                var request = new RestRequest(Method.PUT) { Resource = $"/api/v1/device/cabinet/rvupdate?id={{id}}&moduleID={{moduleID}}&token={{token}}" };
+                var request = new RestRequest(Method.PUT) { Resource = UrlsConstants.CabinetRxUpdate };
                 //增加需要上传的可变参数（如id）
         
                 string idString = string.Join(",", idList);
@@ -329,7 +329,7 @@ namespace SI.ControllerNetworkLayer
           
                 string baseUrl = CoreHelper.RestHelper.GetBaseUrl(deviceInfo.Ip, deviceInfo.ApiPort, deviceInfo.Https);
                 var client = new RestClient(baseUrl);
-                var request = new RestRequest(Method.POST) { Resource = $"/api/v1/device/cabinet/state?op={{op}}" };
+                var request = new RestRequest(Method.POST) { Resource = UrlsConstants.MxSuCabinetStateOp };
                 request.AddUrlSegment("op", op);
                 IRestResponse response = client.Execute(request);
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
@@ -462,7 +462,7 @@ namespace SI.ControllerNetworkLayer
           
                 string baseUrl = CoreHelper.RestHelper.GetBaseUrl(deviceInfo.Ip, deviceInfo.ApiPort, deviceInfo.Https);
                 var client = new RestClient(baseUrl);
-                var request = new RestRequest($"/api/v1/device/cabinet/solid", Method.PUT);
+                var request = new RestRequest(UrlsConstants.CabinetSolid, Method.PUT);
 
                 Dictionary<String, Object> body = new Dictionary<string, object>();
                 body["idList"] = idList;
@@ -550,7 +550,7 @@ namespace SI.ControllerNetworkLayer
                 
                 string baseUrl = CoreHelper.RestHelper.GetBaseUrl(deviceInfo.Ip, deviceInfo.ApiPort, deviceInfo.Https);
                 var client = new RestClient(baseUrl);
-                var request = new RestRequest($"/api/v1/device/cabinet/reboot", Method.PUT);
+                var request = new RestRequest(UrlsConstants.CabinetReboot, Method.PUT);
 
 	            Dictionary<String, Object> body = new Dictionary<string, object>();
                 body["idList"] = idList;
@@ -630,7 +630,7 @@ namespace SI.ControllerNetworkLayer
           
                 string baseUrl = CoreHelper.RestHelper.GetBaseUrl(deviceInfo.Ip, deviceInfo.ApiPort, deviceInfo.Https);
                 var client = new RestClient(baseUrl);
-                var request = new RestRequest($"/api/v1/device/cabinet/prestoreimage", Method.PUT);
+                var request = new RestRequest(UrlsConstants.CabinetPreStoreImage, Method.PUT);
                 Dictionary<String, Object> body = new Dictionary<string, object>();
                 body["idList"] = idList;
                 body["abnormalMode"] = abnormalMode;
@@ -710,7 +710,7 @@ namespace SI.ControllerNetworkLayer
                 
                 string baseUrl = CoreHelper.RestHelper.GetBaseUrl(deviceInfo.Ip, deviceInfo.ApiPort, deviceInfo.Https);
                 var client = new RestClient(baseUrl);
-                var request = new RestRequest($"/api/v1/device/cabinet/prestoreimage", Method.POST);
+                var request = new RestRequest(UrlsConstants.CabinetPreStoreImage, Method.POST);
                 request.AlwaysMultipartFormData = true;
                 var ids = string.Join(",", new List<ulong>(idList).ConvertAll<String>((i) => i.ToString()).ToArray()  );
                 request.AddParameter("id",ids );

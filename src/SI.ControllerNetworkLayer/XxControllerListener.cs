@@ -126,7 +126,7 @@ namespace SI.ControllerNetworkLayer
         {
             _webSocket.Opened += (sender, e) => {
 
-                LogHelper.WriteLog(new MsgInfo() { Caption = "WebSocket连接：", Content = $"已打开连接", ErrLevel = ErrLevel.Info }); 
+                LogHelper.WriteLog(new MsgInfo() { Caption = "WebSocket连接：", Content = "已打开连接", ErrLevel = ErrLevel.Info }); 
                 UpdateConnectionState(XxControllerConnectionState.Connected);
             };
 
