@@ -120,7 +120,7 @@ namespace SI.ControllerNetworkLayer
                         NormalSingleton<XxDeviceInfoManagerService>.Instance.AddDeviceInfos(devices);
                     }
                 }
-                catch (Exception ex) when (_udpServer_new != null && !(ex is SocketException || ex is ObjectDisposedException))
+                catch (Exception ex) when (_udpServer_new != null && !(ex is SocketException || ex is ObjectDisposedException || ex is ThreadAbortException))
                 {
                     // 无效数据报：丢弃，继续接收；停止扫描后的异常仍退出线程
                     DefaultLogger.Instance.Log(Tag, "无效数据 Exception=" + ex.ToString());
